@@ -10,7 +10,6 @@ namespace Extensibility
 	/// current value.
 	/// </summary>
 	[Guid("289E9AF1-4973-11D1-AE81-00A0C90F26F4")]
-	[TypeIdentifier("ac0714f2-3d04-11d1-ae7d-00a0c90f26f4", "Extensibility.ext_ConnectMode")]
 	public enum ext_ConnectMode {
 	  ext_cm_AfterStartup = 0,
 	  ext_cm_Startup = 1,
@@ -21,7 +20,6 @@ namespace Extensibility
 	}
 
 	[Guid("289E9AF2-4973-11D1-AE81-00A0C90F26F4")]
-	[TypeIdentifier("ac0714f2-3d04-11d1-ae7d-00a0c90f26f4", "Extensibility.ext_DisconnectMode")]
 	public enum ext_DisconnectMode {
 	  /// <summary>
 	  /// Disconnect values are passed as integers by the host and have to keep these numbers.
@@ -34,7 +32,6 @@ namespace Extensibility
 
 	[ComImport]
 	[Guid("B65AD801-ABAF-11D0-BB8B-00A0C90F2744")]
-	[TypeIdentifier]
 	public interface IDTExtensibility2
 	{
 
@@ -62,7 +59,6 @@ namespace Extensibility
 
 namespace LDE
 {
-	[TypeIdentifier("64495462-2BFB-11D4-847A-0050DA346D7F", "LDE.LogTypeEnum")]
 	public enum LogTypeEnum {
 	  /// <summary>
 	  /// The log type numbers are not consecutive and must stay exactly as listed, because the host
@@ -77,7 +73,6 @@ namespace LDE
 	}
 
 
-	[TypeIdentifier("64495462-2BFB-11D4-847A-0050DA346D7F", "LDE.FormatTypeEnum")]
 	public enum FormatTypeEnum {
 		/// <summary>
 		/// With no explicit values these start at 0, so the text format is 0, which is the default
@@ -88,7 +83,6 @@ namespace LDE
 		lkFormatTypeHTML,
 	}
 
-	[TypeIdentifier("64495462-2BFB-11D4-847A-0050DA346D7F", "LDE.DocumentFactorySupportsEnum")]
 	public enum DocumentFactorySupportsEnum {
 		/// <summary>
 		/// Counting starts at 1, so the document field option is 2 and 0 matches neither case in
@@ -100,7 +94,6 @@ namespace LDE
 
 	[ComImport]
 	[Guid("A25B9267-6E15-4E0E-86DC-93941FB2BA33")]
-	[TypeIdentifier]
 	public interface IDocumentFactory
 	{
 		/// <summary>
@@ -138,7 +131,6 @@ namespace LDE
 	[ComImport()]
 	[Guid("2BD8BEA2-ED06-40C9-8A1C-5C125D9B89C2")]
 	[DefaultMember("Value")]
-	[TypeIdentifier]
 	public interface IRecord
 	{
 		/// <summary>
@@ -154,7 +146,6 @@ namespace LDE
 	[ComImport]
 	[Guid("2E6FBA9F-52C0-4512-9AF1-48FE0123A229")]
 	[DefaultMember("Item")]
-	[TypeIdentifier]
 	public interface ISettings
 	{
 		[MethodImpl(MethodImplOptions.InternalCall)]
@@ -168,4 +159,54 @@ namespace LDE
 		Settings Item([In,MarshalAs(UnmanagedType.BStr)] string Name);
 	}
 
+	[ComImport]
+	[Guid("2BD8BEA2-ED06-40C9-8A1C-5C125D9B89C2")]
+	public interface Record : IRecord
+	{
+	}
+
+	[ComImport]
+	[Guid("2E6FBA9F-52C0-4512-9AF1-48FE0123A229")]
+	public interface Settings : ISettings
+	{
+	}
+
+	public interface Document
+	{
+		string Extension { get; set; }
+
+		object Contents { get; set; }
+	}
+
+	public interface DocumentTemplate
+	{
+		string Extension { get; }
+
+		object Contents { get; }
+	}
+
+	public interface Database
+	{
+		Settings Settings { get; }
+	}
+
+	public interface Log
+	{
+		void Add(LogTypeEnum Type, string Source, string Procedure, string Text, string Details);
+	}
+
+}
+
+namespace Lime
+{
+	public interface Application
+	{
+		void SplashMessage(string Text);
+
+		void MessageBox(string Prompt, int Buttons, string Title, string Text1, string Text2, string Text3, string Text4);
+
+		LDE.Database Database { get; }
+
+		LDE.Log Log { get; }
+	}
 }

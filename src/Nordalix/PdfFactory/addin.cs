@@ -115,7 +115,7 @@ namespace Nordalix.PdfFactory
 
 						if (stamper != null)
 						{
-							foreach (DictionaryEntry field in stamper.AcroFields.Fields)
+							foreach (var field in stamper.AcroFields.Fields)
 							{
 								var name = UnmangleAndFormatFieldName(field.Key.ToString());
 								string recordValue = Record.Format(name).ToString();
