@@ -44,8 +44,10 @@ namespace Nordalix.PdfFactory.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
 			File.WriteAllBytes(file, contents);
+			var template = new DocumentTemplate(file);
+			File.Delete(file);
 			var record = new Lime.Host.Record(fields.ToDictionary(f => f.Split('=')[0], f => f.Split('=')[1]));
-			return Connect(application).Create(record, new DocumentTemplate(file));
+			return Connect(application).Create(record, template);
 		}
 
 		static byte[] Template(params string[] names)
