@@ -118,7 +118,6 @@ namespace Nordalix.PdfFactory.Tests
 		{
 			var settings = (Settings)application.Database.Settings.Item("PdfFactory");
 			settings.Write("EnableFlattening", "true");
-			settings.Write("AppendMode", "false");
 
 			Assert.Empty(Fields(Create(Template("name", "city"), "name=Ada", "city=London")));
 			Assert.Equal(2, Fields(Create(Template("name", "city"), "name=Ada")).Count);

@@ -87,11 +87,12 @@ namespace Nordalix.PdfFactory
 						bool appendMode = true;
 						try
 						{
-							// Each setting is on only when its stored text is exactly "true". If
+							// Each setting is on only when its stored text is exactly "true". Append
+							// mode defaults to on unless flattening is, which append mode can't do. If
 							// reading fails, the defaults of no flattening and append mode are
 							// kept.
 							enableFlattening = GetSetting("EnableFlattening", "false") == "true";
-							appendMode = GetSetting("AppendMode", "true") == "true";
+							appendMode = GetSetting("AppendMode", enableFlattening ? "false" : "true") == "true";
 						}
 						catch
 						{
