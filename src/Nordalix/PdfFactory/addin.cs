@@ -106,7 +106,7 @@ namespace Nordalix.PdfFactory
 							stamper = new PdfStamper(pdf, outputStream, '\0', appendMode);
 
 						}
-						catch (ArgumentException e)
+						catch (ArgumentException)
 						{
 							// The document is not fillable because it doesn't contain
 							// any fields.
@@ -118,14 +118,14 @@ namespace Nordalix.PdfFactory
 						{
 							foreach (var field in stamper.AcroFields.Fields)
 							{
-								var name = UnmangleAndFormatFieldName(field.Key.ToString());
+								var name = UnmangleAndFormatFieldName(field.Key);
 								string recordValue = Record.Format(name).ToString();
 
 								// Record.Format echoes the bracketed name back when it has no
 								// matching field, so only changed values count as filled fields.
 								if (name != recordValue)
 								{
-									stamper.AcroFields.SetField(field.Key.ToString(), recordValue);
+									stamper.AcroFields.SetField(field.Key, recordValue);
 									usedFields++;
 								}
 
