@@ -1,7 +1,6 @@
 using System;
 using Extensibility;
 using System.Runtime.InteropServices;
-using System.Collections;
 using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
